@@ -209,6 +209,12 @@ namespace MML
                     }
                 }
             }
+
+            // The text ended after a tie with no digits, which adds one default length as above.
+            if (doUseTieModifier)
+            {
+                time += defaultTime;
+            }
         }
 
         private void SubmitNote()

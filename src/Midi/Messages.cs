@@ -123,6 +123,82 @@ namespace Midi
 		}
 	}
 
+	/// <summary>
+	/// Base class for the messages that play or release a pitch on a channel.
+	/// </summary>
+	public abstract class NoteMessage : ChannelMessage
+	{
+		private Pitch pitch;
+		private int velocity;
+
+		protected NoteMessage(DeviceBase device, Channel channel, Pitch pitch, int velocity, float time)
+			: base(device, channel, time)
+		{
+			pitch.Validate();
+
+			// MIDI velocity is a 7-bit value.
+			if ((velocity < 0) || (velocity > 0x7F))
+			{
+				throw new ArgumentOutOfRangeException("velocity");
+			}
+
+			this.pitch = pitch;
+			this.velocity = velocity;
+		}
+
+		public Pitch Pitch
+		{
+			get
+			{
+				return pitch;
+			}
+		}
+
+		public int Velocity
+		{
+			get
+			{
+				return velocity;
+			}
+		}
+	}
+
+	public class NoteOnMessage : NoteMessage
+	{
+		public NoteOnMessage(DeviceBase device, Channel channel, Pitch pitch, int velocity, float time)
+			: base(device, channel, pitch, velocity, time)
+		{
+		}
+
+		public override void SendNow()
+		{
+			((OutputDevice)(Device)).SendNoteOn(Channel, Pitch, Velocity);
+		}
+
+		public override Message MakeTimeShiftedCopy(float delta)
+		{
+			return new NoteOnMessage(Device, Channel, Pitch, Velocity, Time + delta);
+		}
+	}
+
+	public class NoteOffMessage : NoteMessage
+	{
+		public NoteOffMessage(DeviceBase device, Channel channel, Pitch pitch, int velocity, float time)
+			: base(device, channel, pitch, velocity, time)
+		{
+		}
+
+		public override void SendNow()
+		{
+			((OutputDevice)(Device)).SendNoteOff(Channel, Pitch, Velocity);
+		}
+
+		public override Message MakeTimeShiftedCopy(float delta)
+		{
+			return new NoteOffMessage(Device, Channel, Pitch, Velocity, Time + delta);
+		}
+	}
+
 	public class NoteOnOffMessage : NoteMessage
 	{
 		/// <summary>
