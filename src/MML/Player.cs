@@ -108,14 +108,17 @@ namespace MML
 
         public async Task Play()
         {
+            // Beats divided by BPM gives minutes. 8 beats at 100 BPM is 0.08 minutes, or 4.8
+            // seconds. Worked out before the device opens, as a zero tempo or length makes it
+            // throw.
+            TimeSpan length = TimeSpan.FromMinutes(Math.Max(currentTime, maxTime) / BPM);
             device.Open();
             clock.Start();
             try
             {
-                // Beats divided by BPM gives minutes. 8 beats at 100 BPM is 0.08 minutes, or 4.8
-                // seconds. Close() cancels the wait, and the exception is swallowed so the clock
-                // still stops and the device still closes.
-                await Task.Delay(TimeSpan.FromMinutes(Math.Max(currentTime, maxTime) / BPM), cancellationTokenSource.Token);
+                // Close() cancels the wait, and the exception is swallowed so the clock still
+                // stops and the device still closes.
+                await Task.Delay(length, cancellationTokenSource.Token);
             }
             catch (TaskCanceledException)
             {

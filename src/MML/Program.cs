@@ -95,6 +95,8 @@ namespace MML
                 }
                 catch (Exception ex)
                 {
+                    // Play may have thrown after the caption became Stop.
+                    playButton.Content = "Play";
                     MessageBox.Show(ex.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }

@@ -50,6 +50,15 @@ namespace MML.Tests
             Assert.Equal(sent, Lines().Length);
         }
 
+        [Fact]
+        public void PlayWithNoEndInTimeFailsAndLeavesTheDeviceForTheNextPlay()
+        {
+            // At tempo 0 the wait can't be given in minutes.
+            Assert.Throws<AggregateException>(() => Play("t0 c"));
+
+            Assert.Equal(new[] { "90 3C 64", "80 3C 64" }, Play("t1200 c"));
+        }
+
         [Theory]
         [InlineData("c+d#e-", "90 3D 64, 90 3F 64, 90 3F 64")]
         [InlineData("o4c>c<<c", "90 30 64, 90 3C 64, 90 24 64")]
