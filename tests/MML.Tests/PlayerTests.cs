@@ -56,7 +56,8 @@ namespace MML.Tests
             // At tempo 0 the wait can't be given in minutes.
             Assert.Throws<AggregateException>(() => Play("t0 c"));
 
-            Assert.Equal(new[] { "90 3C 64", "80 3C 64" }, Play("t1200 c"));
+            // The rest lets the note-off come before Play's wait ends.
+            Assert.Equal(new[] { "90 3C 64", "80 3C 64" }, Play("t1200 c r"));
         }
 
         [Theory]
