@@ -54,16 +54,16 @@ namespace MML
             playButton.Click += playButton_Click;
             playButton.SetValue(DockPanel.DockProperty, Dock.Bottom);
 
-            DockPanel stackPanel = new DockPanel
+            DockPanel dockPanel = new DockPanel
             {
                 Margin = new Thickness(2),
             };
 
-            stackPanel.Children.Add(playButton);
-            stackPanel.Children.Add(characterCountLabel);
-            stackPanel.Children.Add(mmlTextBox);
+            dockPanel.Children.Add(playButton);
+            dockPanel.Children.Add(characterCountLabel);
+            dockPanel.Children.Add(mmlTextBox);
 
-            mainWindow.Content = stackPanel;
+            mainWindow.Content = dockPanel;
 
             Application app = new Application();
             app.Run(mainWindow);
