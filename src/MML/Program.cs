@@ -97,7 +97,7 @@ namespace MML
                 {
                     // Play may have thrown after the caption became Stop.
                     playButton.Content = "Play";
-                    MessageBox.Show(ex.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    MessageBox.Show(ex.ToString(), "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
             else
