@@ -46,16 +46,13 @@ namespace MML
                 switch (command)
                 {
                     case 'T':
-                        int tempo = GetNumber(enumerator);
-                        player.BPM = tempo;
+                        player.BPM = GetNumber(enumerator);
                         break;
                     case 'V':
-                        int velocity = GetNumber(enumerator);
-                        player.Velocity = velocity;
+                        player.Velocity = GetNumber(enumerator);
                         break;
                     case 'O':
-                        int octave = GetNumber(enumerator);
-                        player.Octave = octave;
+                        player.Octave = GetNumber(enumerator);
                         break;
                     case 'L':
                         // With no digits GetNumber returns 0. Float division then gives infinity
@@ -236,8 +233,7 @@ namespace MML
         {
             // Uppercasing lets lowercase input match both the filter and the switch.
             char[] matches = input.ToUpper().Where(c => ValidCharacters.Contains(c)).ToArray();
-            string result = new string(matches);
-            return result;
+            return new string(matches);
         }
     }
 }
