@@ -136,8 +136,7 @@ namespace MML
         public Pitch GetPitch(int note)
         {
             // Octave 5 with note 0 gives 60.
-            int n = octave * 12 + note;
-            return (Pitch)n;
+            return (Pitch)(octave * 12 + note);
         }
     }
 }
