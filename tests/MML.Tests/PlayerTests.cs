@@ -28,8 +28,9 @@ namespace MML.Tests
             string[] expected = new[] { "3C", "3E", "40", "41", "43", "45", "47", "48" }
                 .SelectMany(pitch => new[] { "90 " + pitch + " 64", "80 " + pitch + " 64" }).ToArray();
             Assert.Equal(expected, lines);
-            // Nine beats at 600 beats a minute.
-            Assert.True(stopwatch.ElapsedMilliseconds >= 900);
+            // Nine beats at 600 beats a minute, less the few milliseconds by which the system's
+            // timer may end Play's wait early against the Stopwatch.
+            Assert.True(stopwatch.ElapsedMilliseconds >= 890);
         }
 
         [Fact]
@@ -102,8 +103,9 @@ namespace MML.Tests
             string[] lines = Play("t1200 c1 r, d2");
 
             Assert.Equal(new[] { "90 3C 64", "90 3E 64", "80 3E 64", "80 3C 64" }, lines);
-            // The first track's five beats at 1200 beats a minute.
-            Assert.True(stopwatch.ElapsedMilliseconds >= 250);
+            // The first track's five beats at 1200 beats a minute, less the timer's few
+            // milliseconds as above.
+            Assert.True(stopwatch.ElapsedMilliseconds >= 240);
         }
     }
 }
